@@ -2,7 +2,7 @@ using NLog;
 using Newtonsoft.Json;
 using BrinoLia.UI.Models;
 using BrinoLia.UI.Tools;
-using BrinoLia.UI.Tools.WireguardJsons;
+using static BrinoLia.UI.Tools.WireguardJsons;
 using System;
 using System.ComponentModel;
 using System.IO;

@@ -1,0 +1,8 @@
+namespace BrinoLia.UI.Models
+{
+    public class User
+    {
+        public string Uuid { get; set; }
+        public int Wgid { get; set; }
+    }
+}
