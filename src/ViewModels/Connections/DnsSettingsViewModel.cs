@@ -185,7 +185,7 @@ namespace BrinoLia.UI.ViewModels.Connections
             SelectedDns = DnsConfigs.FirstOrDefault(s => s.Name == TempDnsConfig.Name);
             // Re-selecting builds a fresh copy equal to the saved entry, so Save disables until
             // the next edit.
-            SelectedDnsConfig = TempDnsConfig;
+            SelectedDnsConfig = SelectedDnsConfig;
             OnDnsChanged();
         }
 
