@@ -143,11 +143,11 @@ public class NotificationViewModel : BaseModel
             string site = await radarRouting.GetSelectedSocialMedia("website");
             if (site == null)
             {
-                System.Diagnostics.Process.Start("http://www.company.example");
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.company.example") { UseShellExecute = true });
             }
             else
             {
-                System.Diagnostics.Process.Start("https://" + site);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://" + site) { UseShellExecute = true });
 
             }
         }
@@ -163,11 +163,11 @@ public class NotificationViewModel : BaseModel
             string site = await radarRouting.GetSelectedSocialMedia("panco");
             if (site == null)
             {
-                System.Diagnostics.Process.Start("http://www.company.example");
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.company.example") { UseShellExecute = true });
             }
             else
             {
-                System.Diagnostics.Process.Start("https://" + site);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://" + site) { UseShellExecute = true });
 
             }
         }
@@ -183,11 +183,11 @@ public class NotificationViewModel : BaseModel
             string site = await radarRouting.GetSelectedSocialMedia("virasty");
             if (site == null)
             {
-                System.Diagnostics.Process.Start("http://www.company.example");
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.company.example") { UseShellExecute = true });
             }
             else
             {
-                System.Diagnostics.Process.Start("https://" + site);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://" + site) { UseShellExecute = true });
 
             }
         }
