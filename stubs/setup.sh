@@ -16,4 +16,4 @@ if [ ! -s "$cert" ] || [ ! -s "$key" ]; then
         -addext "subjectAltName=DNS:$(echo $hosts | sed 's/ /,DNS:/g')" \
         -keyout "$key" -out "$cert" 2>/dev/null
 fi
-update-ca-certificates >/dev/null
+update-ca-certificates >/dev/null 2>&1

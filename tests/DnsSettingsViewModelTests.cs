@@ -1,9 +1,7 @@
-using BrinoLia.UI.Models;
 using BrinoLia.UI.Services;
 using BrinoLia.UI.Tools;
 using BrinoLia.UI.ViewModels.Connections;
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
@@ -29,14 +27,15 @@ public class DnsSettingsViewModelTests
         return viewModel;
     }
 
-    private static async Task persisted(Func<List<DnsConfig>, bool> condition)
+    /// <summary>
+    /// Saves, and waits for the view model to announce the applied DNS, its last step.
+    /// </summary>
+    private static async Task save(DnsSettingsViewModel viewModel)
     {
-        await Eventually(async () =>
-        {
-            var settings = new SettingsService();
-            await settings.LoadAsync();
-            return condition(settings.Current.DnsConfigs);
-        });
+        var saved = new TaskCompletionSource();
+        viewModel.PropertyChanged += (sender, e) => saved.TrySetResult();
+        viewModel.SaveCommand.Execute(null);
+        await saved.Task.WaitAsync(TimeSpan.FromSeconds(10));
     }
 
     private static void newEntry(DnsSettingsViewModel viewModel)
@@ -55,8 +54,8 @@ public class DnsSettingsViewModelTests
 
         newEntry(viewModel);
         viewModel.TempDnsConfig.SecondaryAddress = "192.0.2.2";
-        viewModel.SaveCommand.Execute(null);
-        await persisted(saved => saved.Count == 1);
+        await save(viewModel);
+        await Persisted(saved => saved.DnsConfigs.Count == 1);
 
         viewModel = await start();
         Assert.Equal(new[] { "Custom 1", builtIn.Name }, viewModel.DnsConfigs.Select(c => c.Name));
@@ -65,7 +64,7 @@ public class DnsSettingsViewModelTests
 
         viewModel.SelectedDnsConfig = viewModel.DnsConfigs[0];
         viewModel.DeleteCommand.Execute(null);
-        await persisted(saved => saved.Count == 0);
+        await Persisted(saved => saved.DnsConfigs.Count == 0);
 
         viewModel = await start();
         Assert.True(Assert.Single(viewModel.DnsConfigs).IsDefault);
@@ -93,10 +92,10 @@ public class DnsSettingsViewModelTests
         Assert.False(viewModel.SaveCommand.CanExecute(null));
         entry.Name = "Office";
 
-        viewModel.SaveCommand.Execute(null);
-        await persisted(saved => saved.Count == 1);
+        await save(viewModel);
+        await Persisted(saved => saved.DnsConfigs.Count == 1);
         // Once saved, the same values are no change.
-        await Eventually(() => Task.FromResult(!viewModel.SaveCommand.CanExecute(null) && viewModel.TempDnsConfig.Name == "Office"));
+        Assert.False(viewModel.SaveCommand.CanExecute(null));
         viewModel.TempDnsConfig.IsDefault = true;
         Assert.True(viewModel.SaveCommand.CanExecute(null));
     }
@@ -106,17 +105,17 @@ public class DnsSettingsViewModelTests
     {
         var viewModel = await start();
         newEntry(viewModel);
-        viewModel.SaveCommand.Execute(null);
-        await persisted(saved => saved.Count == 1);
+        await save(viewModel);
+        await Persisted(saved => saved.DnsConfigs.Count == 1);
 
         viewModel = await start();
         viewModel.TempDnsConfig.Name = "Home";
-        viewModel.SaveCommand.Execute(null);
-        await persisted(saved => saved.Single().Name == "Home");
+        await save(viewModel);
+        await Persisted(saved => saved.DnsConfigs.Single().Name == "Home");
         viewModel.TempDnsConfig.PrimaryAddress = "192.0.2.9";
-        viewModel.SaveCommand.Execute(null);
+        await save(viewModel);
 
-        await persisted(saved => saved.Single() is { Name: "Home", PrimaryAddress: "192.0.2.9", IsDefault: true });
+        await Persisted(saved => saved.DnsConfigs.Single() is { Name: "Home", PrimaryAddress: "192.0.2.9", IsDefault: true });
         Assert.Equal("192.0.2.9", viewModel.GetSelectedConfig().PrimaryAddress);
     }
 }

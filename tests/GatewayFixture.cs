@@ -1,3 +1,5 @@
+using BrinoLia.UI.Models;
+using BrinoLia.UI.Services;
 using BrinoLia.UI.Tools;
 using Newtonsoft.Json.Linq;
 using System;
@@ -78,6 +80,19 @@ public sealed class GatewayFixture : IDisposable
             await Task.Delay(100);
         }
         Assert.True(await condition());
+    }
+
+    /// <summary>
+    /// Waits until the settings, as a new start of the program reads them, meet the condition.
+    /// </summary>
+    public static Task Persisted(Func<AppSettings, bool> condition)
+    {
+        return Eventually(async () =>
+        {
+            var settings = new SettingsService();
+            await settings.LoadAsync();
+            return condition(settings.Current);
+        });
     }
 }
 

@@ -29,14 +29,9 @@ public class NotificationViewModelTests
         await Eventually(() => Task.FromResult(viewModel.NotificationModels.Select(n => n.Title).SequenceEqual(titles)));
     }
 
-    private static async Task persisted(int count)
+    private static Task persisted(int count)
     {
-        await Eventually(async () =>
-        {
-            var settings = new SettingsService();
-            await settings.LoadAsync();
-            return settings.Current.Notifications.Count == count && settings.Current.NotificationsState == newestFirst.Length;
-        });
+        return Persisted(saved => saved.Notifications.Count == count && saved.NotificationsState == Data["messages"].Max(m => (int)m["id"]));
     }
 
     [Fact]
