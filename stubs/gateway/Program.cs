@@ -27,6 +27,7 @@ static string NewKey()
     return Convert.ToBase64String(key);
 }
 
+var update = data["update"]!;
 var servers = data["servers"]!.AsArray().Select(server => server!).ToList();
 var serverKeys = servers.ToDictionary(server => (string)server["region"]!, _ => NewKey());
 var sessions = new ConcurrentDictionary<string, Session>();
@@ -113,11 +114,11 @@ app.MapGet("/notifications/w", (int state) =>
 app.MapGet("/update", (HttpRequest request) => new
 {
     isSuccess = true,
-    result = new { windows = new { currentversion = (string)data["update"]!["currentversion"]!, link = $"https://{request.Host}/files/{data["update"]!["file"]}" } },
+    result = new { windows = new { currentversion = (string)update["currentversion"]!, link = $"https://{request.Host}/files/{update["file"]}" } },
 });
 
-app.MapGet("/files/{name}", (string name) => name == (string)data["update"]!["file"]!
-    ? Results.Bytes(Encoding.UTF8.GetBytes($"Stand-in installer for version {data["update"]!["currentversion"]}\n"), "application/octet-stream")
+app.MapGet("/files/{name}", (string name) => name == (string)update["file"]!
+    ? Results.Bytes(Encoding.UTF8.GetBytes($"Stand-in installer for version {update["currentversion"]}\n"), "application/octet-stream")
     : Results.NotFound());
 
 app.Run();
