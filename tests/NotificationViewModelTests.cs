@@ -48,6 +48,10 @@ public class NotificationViewModelTests
         viewModel = new NotificationViewModel(new SettingsService(), new RadarRouting());
         await shows(viewModel, newestFirst.Skip(1).ToArray());
 
+        // Reloading brings back the dismissed one and repeats none of those listed.
+        viewModel.ReloadAllMessagesCommand.Execute(null);
+        await shows(viewModel, newestFirst);
+
         viewModel.CheckAllCommand.Execute(null);
         Assert.Empty(viewModel.NotificationModels);
         await persisted(0);

@@ -24,7 +24,10 @@ public class RadarRoutingTests
     [Fact]
     public async Task ServerListComesFromTheGateway()
     {
+        await radarRouting.GetServerList();
+        // A second call, as on a refresh, gives the list again and not twice over.
         var servers = await radarRouting.GetServerList();
+        Assert.Equal(Data["servers"].Count(), servers.Count);
         var radarDns = await radarRouting.GetRadarDns();
 
         foreach (var expected in Data["servers"])

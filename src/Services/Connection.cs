@@ -75,7 +75,8 @@ namespace BrinoLia.UI.Services
                 RadarRouting = radar;
                 // Status polling starts only when a RadarRouting is passed in. It polls at once
                 // and then every 10 seconds on a thread-pool thread, so PropertyChanged fires off
-                // the UI thread.
+                // the UI thread. The timer is shared, so a new one replaces and stops the last.
+                notificationTimer?.Dispose();
                 notificationTimer = new(new TimerCallback(this.CheckServerStatus), null, TimeSpan.FromSeconds(0), TimeSpan.FromSeconds(10));
             }
         }
@@ -214,9 +215,10 @@ namespace BrinoLia.UI.Services
                 int i = 0;
                 while (i < 4)
                 {
+                    pinger?.Dispose();
                     pinger = new Ping();
                     // The second argument is the timeout in milliseconds.
-                    PingReply reply = await pinger.SendPingAsync(selected.PingIP, 2);
+                    PingReply reply = await pinger.SendPingAsync(selected.PingIP, 2000);
                     if (reply.Status == IPStatus.Success)
                     {
                         latency = reply.RoundtripTime;
@@ -292,8 +294,8 @@ namespace BrinoLia.UI.Services
         {
             try
             {
-                // The file is opened with OpenOrCreate and written from its end. Without this
-                // delete, a new config would be appended after the old one.
+                // The file is opened with Create, so an old config that can't be deleted is
+                // emptied before the new one is written.
                 File.Delete(configFile);
             }
             catch { }
@@ -307,7 +309,7 @@ namespace BrinoLia.UI.Services
                 $"Endpoint = {wireguardKey.result.settings.endpoint}\n" +
                 $"AllowedIPs = {wireguardSettings.result.routes}";
 
-            using FileStream configurationFile = File.Open(configFile, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            using FileStream configurationFile = File.Open(configFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
             // Encoding.UTF8.GetBytes writes no byte-order mark.
             byte[] bb = Encoding.UTF8.GetBytes(result);
             configurationFile.Seek(0, SeekOrigin.End);

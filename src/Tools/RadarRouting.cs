@@ -136,6 +136,7 @@ namespace BrinoLia.UI.Tools
         {
             var response = await RadarHttpClient.GetInstance().Client.GetStringAsync(ServerList2);
             var r = JsonConvert.DeserializeObject<ServerList>(response);
+            ServerList.Clear();
             foreach (var item in r.result)
             {
                 var server = new Server();

@@ -88,7 +88,7 @@ public class NotificationViewModel : BaseModel
     {
         radarRouting = radar;
         this.settingsService = settingsService;
-        getNotifications();
+        getNotifications().ContinueWith(t => RadarLogger.GetInstance().Logger.Error(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
     }
 
     private async Task getNotifications()
@@ -227,7 +227,8 @@ public class NotificationViewModel : BaseModel
                 DateTime tryparseResult;
                 var sucess = DateTime.TryParseExact(message.date, "yyyy/MM/dd HH:mm",
                                        CultureInfo.InvariantCulture, DateTimeStyles.None, out tryparseResult);
-                if (sucess)
+                // Messages already listed stay as they are; only the dismissed ones come back.
+                if (sucess && !NotificationModels.Any(n => n.Title == message.title && n.Message == message.message && n.Date == tryparseResult))
                 {
                     NotificationModel news = new NotificationModel();
                     news.Message = message.message;

@@ -146,7 +146,8 @@ public class UpdaterViewModel : BaseModel
                         totalBytesRead += bytesRead;
 
                         double res = (totalBytesRead / (double)contentLength) * 100;
-                        if (res >= 0)
+                        // Without a Content-Length the length is 0 and no share can be shown.
+                        if (contentLength > 0)
                         {
                             ProgressBarValue = res;
                             MaxDownloadValue = Math.Round((contentLength / Math.Pow(1024, 2)), 2);

@@ -97,7 +97,7 @@ namespace BrinoLia.UI.ViewModels.Connections
         {
             this.settingsService = settingsService;
             this.radarRouting = radarRouting;
-            GetConfigs();
+            GetConfigs().ContinueWith(t => RadarLogger.GetInstance().Logger.Error(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
         }
 
 
@@ -204,6 +204,12 @@ namespace BrinoLia.UI.ViewModels.Connections
             {
                 DnsConfigs.Remove(SelectedDnsConfig);
             }
+            // As after a load, the built-in entry is default when no other entry is, and the
+            // applied DNS falls back to the default once its entry is gone.
+            if (!DnsConfigs.Any(s => s.IsDefault))
+                DnsConfigs.First(s => !s.IsEditable).IsDefault = true;
+            if (!DnsConfigs.Contains(SelectedDns))
+                SelectedDns = DnsConfigs.FirstOrDefault(s => s.IsDefault);
 
 
 
@@ -215,6 +221,7 @@ namespace BrinoLia.UI.ViewModels.Connections
 
 
 
+            SelectedDnsConfig = null;
             // The setter also re-queries Save and Delete.
             TempDnsConfig = null;
         }
