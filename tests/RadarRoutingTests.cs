@@ -60,7 +60,7 @@ public class RadarRoutingTests
         var update = await radarRouting.GetUpdateResponse();
 
         Assert.Equal((string)Data["update"]["currentversion"], update.result.windows.currentversion);
-        Assert.Equal("https://Gw.vpnservice.example/update", radarRouting.UpdateLinkAsync());
+        Assert.Equal("https://Gw.vpnservice.example/update", radarRouting.GetUpdateLink());
         var installer = await RadarHttpClient.GetInstance().Client.GetByteArrayAsync(update.result.windows.link);
         Assert.NotEmpty(installer);
     }

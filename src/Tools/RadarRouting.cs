@@ -78,7 +78,7 @@ namespace BrinoLia.UI.Tools
 
             }
         }
-        internal static string ServerList2
+        internal static string ServerListLink
         {
             get
             {
@@ -134,10 +134,10 @@ namespace BrinoLia.UI.Tools
         /// </summary>
         public async Task<List<Server>> GetServerList()
         {
-            var response = await RadarHttpClient.GetInstance().Client.GetStringAsync(ServerList2);
-            var r = JsonConvert.DeserializeObject<ServerList>(response);
+            var response = await RadarHttpClient.GetInstance().Client.GetStringAsync(ServerListLink);
+            var serverList = JsonConvert.DeserializeObject<ServerList>(response);
             ServerList.Clear();
-            foreach (var item in r.result)
+            foreach (var item in serverList.result)
             {
                 var server = new Server();
                 server.Location = item.loc.FirstCharToUpper();
@@ -180,8 +180,7 @@ namespace BrinoLia.UI.Tools
         public async Task<ServerSocials> GetAllSocialMedia()
         {
             var response = await RadarHttpClient.GetInstance().Client.GetStringAsync(ServerSocials.FormatString(WRoute));
-            var socials = JsonConvert.DeserializeObject<ServerSocials>(response);
-            return socials;
+            return JsonConvert.DeserializeObject<ServerSocials>(response);
         }
         /// <summary>
         /// The match is a substring test against lower-cased names, so socialName must be lower
@@ -200,10 +199,10 @@ namespace BrinoLia.UI.Tools
             {
                 return null;
             }
-            var link = socials.result.FirstOrDefault(x => x.name.ToLower().Contains(socialName));
-            if (link != null && link.link != null)
+            var social = socials.result.FirstOrDefault(x => x.name.ToLower().Contains(socialName));
+            if (social != null && social.link != null)
             {
-                return link.link;
+                return social.link;
             }
             return "www.vpnservice.example";
         }
@@ -243,13 +242,11 @@ namespace BrinoLia.UI.Tools
         {
             if (string.IsNullOrEmpty(domain))
             {
-                var disconnectResult = await RadarHttpClient.GetInstance().Client.GetStringAsync(ConfigDisconnect.FormatString(WRoute, uuid, wgid));
-                return disconnectResult;
+                return await RadarHttpClient.GetInstance().Client.GetStringAsync(ConfigDisconnect.FormatString(WRoute, uuid, wgid));
             }
             else
             {
-                var disconnectResult = await RadarHttpClient.GetInstance().Client.GetStringAsync(ConfigDisconnectHttp.FormatString(domain, uuid, wgid));
-                return disconnectResult;
+                return await RadarHttpClient.GetInstance().Client.GetStringAsync(ConfigDisconnectHttp.FormatString(domain, uuid, wgid));
             }
         }
 
@@ -260,26 +257,22 @@ namespace BrinoLia.UI.Tools
         {
             if (string.IsNullOrEmpty(domain))
             {
-                var disconnectResult = ConfigDisconnect.FormatString(WRoute, uuid, wgid);
-                return disconnectResult;
+                return ConfigDisconnect.FormatString(WRoute, uuid, wgid);
             }
             else
             {
-                var disconnectResult = ConfigDisconnectHttp.FormatString(domain, uuid, wgid);
-                return disconnectResult;
+                return ConfigDisconnectHttp.FormatString(domain, uuid, wgid);
             }
         }
         public async Task<string> KeepAliveUser(string uuid, int wgid, string domain = "")
         {
             if (string.IsNullOrEmpty(domain))
             {
-                var result = await RadarHttpClient.GetInstance().Client.GetStringAsync(ConfigKeepAlive.FormatString(WRoute, uuid, wgid));
-                return result;
+                return await RadarHttpClient.GetInstance().Client.GetStringAsync(ConfigKeepAlive.FormatString(WRoute, uuid, wgid));
             }
             else
             {
-                var keepAliveResult = await RadarHttpClient.GetInstance().Client.GetStringAsync(ConfigKeepAliveHttp.FormatString(domain, uuid, wgid));
-                return keepAliveResult;
+                return await RadarHttpClient.GetInstance().Client.GetStringAsync(ConfigKeepAliveHttp.FormatString(domain, uuid, wgid));
             }
 
         }
@@ -293,8 +286,7 @@ namespace BrinoLia.UI.Tools
 
             try
             {
-                var socialsJson = JsonConvert.DeserializeObject<ServerNotification>(response);
-                return socialsJson;
+                return JsonConvert.DeserializeObject<ServerNotification>(response);
             }
             catch
             {
@@ -307,18 +299,16 @@ namespace BrinoLia.UI.Tools
         /// </summary>
         public async Task<ServerList> GetRadarDns()
         {
-            var response = await RadarHttpClient.GetInstance().Client.GetStringAsync(ServerList2);
-            var data = JsonConvert.DeserializeObject<ServerList>(response);
-            return data;
+            var response = await RadarHttpClient.GetInstance().Client.GetStringAsync(ServerListLink);
+            return JsonConvert.DeserializeObject<ServerList>(response);
         }
         public async Task<UpdateResponse> GetUpdateResponse()
         {
             var response = await RadarHttpClient.GetInstance().Client.GetStringAsync(UpdateLink.FormatString(WRoute));
-            var data = JsonConvert.DeserializeObject<UpdateResponse>(response);
-            return data;
+            return JsonConvert.DeserializeObject<UpdateResponse>(response);
         }
 
-        public string UpdateLinkAsync() {
+        public string GetUpdateLink() {
             return UpdateLink.FormatString(WRoute);
         }
     }
