@@ -57,17 +57,17 @@ namespace BrinoLia.UI.ViewModels.Connections
                 // Detach the old copy so its property changes no longer re-query the commands once
                 // it is replaced.
                 if (tempDnsConfig != null)
-                    tempDnsConfig.PropertyChanged -= SelectedDnsConfig_PropertyChanged;
+                    tempDnsConfig.PropertyChanged -= TempDnsConfig_PropertyChanged;
                 tempDnsConfig = value;
                 if (tempDnsConfig != null)
-                    tempDnsConfig.PropertyChanged += SelectedDnsConfig_PropertyChanged;
+                    tempDnsConfig.PropertyChanged += TempDnsConfig_PropertyChanged;
 
                 OnPropertyChanged("TempDnsConfig");
                 SaveCommand.RaiseCanExecuteChanged();
                 DeleteCommand.RaiseCanExecuteChanged();
             }
         }
-        public void SelectedDnsConfig_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        public void TempDnsConfig_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             SaveCommand.RaiseCanExecuteChanged();
             DeleteCommand.RaiseCanExecuteChanged();
@@ -109,16 +109,15 @@ namespace BrinoLia.UI.ViewModels.Connections
 
 
 
-        IPAddress ipAddress;
         private bool canSave()
         {
             if (TempDnsConfig != null)
             {
                 // Saving needs a non-empty name, an editable entry and a primary address that
                 // parses as an IP; the built-in entry is not editable, so it can never be saved.
-                if (TempDnsConfig.Name != "" && TempDnsConfig.IsEditable && !String.IsNullOrEmpty(TempDnsConfig.PrimaryAddress) && IPAddress.TryParse(TempDnsConfig.PrimaryAddress, out ipAddress))
+                if (TempDnsConfig.Name != "" && TempDnsConfig.IsEditable && !String.IsNullOrEmpty(TempDnsConfig.PrimaryAddress) && IPAddress.TryParse(TempDnsConfig.PrimaryAddress, out _))
                 {
-                    if (String.IsNullOrEmpty(TempDnsConfig.SecondaryAddress) || IPAddress.TryParse(TempDnsConfig.SecondaryAddress, out ipAddress))
+                    if (String.IsNullOrEmpty(TempDnsConfig.SecondaryAddress) || IPAddress.TryParse(TempDnsConfig.SecondaryAddress, out _))
                     {
                         // An existing entry saves only if name, an address or the default flag
                         // differs from it; a new one (no selection) saves once valid.
@@ -261,7 +260,7 @@ namespace BrinoLia.UI.ViewModels.Connections
         public async Task GetConfigs()
         {
             await settingsService.LoadAsync();
-            var needSet = false;
+            var hasDefault = false;
             var def = new DnsConfig
             {
                 IsEditable = false,
@@ -275,10 +274,10 @@ namespace BrinoLia.UI.ViewModels.Connections
                 DnsConfigs.Add(item);
                 if (item.IsDefault)
                 {
-                    needSet = true;
+                    hasDefault = true;
                 }
             }
-            if (!needSet)
+            if (!hasDefault)
             {
                 def.IsDefault = true;
             }
