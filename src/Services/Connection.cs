@@ -20,10 +20,7 @@ namespace BrinoLia.UI.Services
     /// </summary>
     public class Connection : INotifyPropertyChanged
     {
-        /// <summary>
-        /// Path.Combine with one argument returns that path unchanged.
-        /// </summary>
-        private static readonly string userDirectory = Path.Combine(DirectoryHelperFunctions.GetTemporaryDirectory());
+        private static readonly string userDirectory = DirectoryHelperFunctions.GetTemporaryDirectory();
 
 
         /// <summary>
@@ -311,9 +308,9 @@ namespace BrinoLia.UI.Services
 
             using FileStream configurationFile = File.Open(configFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
             // Encoding.UTF8.GetBytes writes no byte-order mark.
-            byte[] bb = Encoding.UTF8.GetBytes(result);
+            byte[] configBytes = Encoding.UTF8.GetBytes(result);
             configurationFile.Seek(0, SeekOrigin.End);
-            await configurationFile.WriteAsync(bb, 0, bb.Length);
+            await configurationFile.WriteAsync(configBytes, 0, configBytes.Length);
         }
 
         protected virtual void OnPropertyChanged(string propertyName)
