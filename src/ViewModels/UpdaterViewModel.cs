@@ -67,14 +67,14 @@ public class UpdaterViewModel : BaseModel
             OnPropertyChanged(nameof(FileName));
         }
     }
-    private string version;
+    private string appVersion;
 
     public string AppVersion
     {
-        get { return version; }
+        get { return appVersion; }
         set
         {
-            version = value;
+            appVersion = value;
             OnPropertyChanged(nameof(AppVersion));
         }
     }
@@ -110,7 +110,7 @@ public class UpdaterViewModel : BaseModel
         updaterWindow.Owner = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
         updaterWindow.DataContext = this;
         updaterWindow.Show();
-        AppVersion = version;
+        AppVersion = appVersion;
         var tryDownloadFile = await downloadFile();
         if (!tryDownloadFile)
             return;
@@ -182,7 +182,7 @@ public class UpdaterViewModel : BaseModel
             {
                 return false;
             }
-            this.version = apiVersion.ToString();
+            appVersion = apiVersion.ToString();
             return true;
         }
         catch (Exception ex)
