@@ -15,7 +15,7 @@ public class NotificationViewModel : BaseModel
     private ObservableCollection<NotificationModel> notificationModels;
     private ISettingsService settingsService;
     private readonly RadarRouting radarRouting;
-    private RelayCommand siteCommand;
+    private RelayCommand contactCommand;
     private RelayCommand pancoCommand;
     private RelayCommand virastyCommand;
     private RelayCommand checkNotificationCommand;
@@ -26,7 +26,7 @@ public class NotificationViewModel : BaseModel
     {
         get
         {
-            return siteCommand ?? (siteCommand = new RelayCommand(site));
+            return contactCommand ?? (contactCommand = new RelayCommand(site));
         }
     }
 
