@@ -289,13 +289,6 @@ namespace BrinoLia.UI.Services
 
         private async Task generateConfig(WireguardKey wireguardKey, WireguardSettings wireguardSettings)
         {
-            try
-            {
-                // The file is opened with Create, so an old config that can't be deleted is
-                // emptied before the new one is written.
-                File.Delete(configFile);
-            }
-            catch { }
             string result = "[Interface]\n" +
                 $"PrivateKey = {wireguardKey.result.private_key}\n" +
                 $"Address = {wireguardKey.result.ip}\n" +
@@ -306,10 +299,10 @@ namespace BrinoLia.UI.Services
                 $"Endpoint = {wireguardKey.result.settings.endpoint}\n" +
                 $"AllowedIPs = {wireguardSettings.result.routes}";
 
+            // Create empties an old config, so the new one is never appended to it.
             using FileStream configurationFile = File.Open(configFile, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
             // Encoding.UTF8.GetBytes writes no byte-order mark.
             byte[] configBytes = Encoding.UTF8.GetBytes(result);
-            configurationFile.Seek(0, SeekOrigin.End);
             await configurationFile.WriteAsync(configBytes, 0, configBytes.Length);
         }
 
