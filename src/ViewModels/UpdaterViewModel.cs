@@ -145,11 +145,10 @@ public class UpdaterViewModel : BaseModel
                         await fileStream.WriteAsync(buffer, 0, bytesRead);
                         totalBytesRead += bytesRead;
 
-                        double res = (totalBytesRead / (double)contentLength) * 100;
                         // Without a Content-Length the length is 0 and no share can be shown.
                         if (contentLength > 0)
                         {
-                            ProgressBarValue = res;
+                            ProgressBarValue = (totalBytesRead / (double)contentLength) * 100;
                             MaxDownloadValue = Math.Round((contentLength / Math.Pow(1024, 2)), 2);
                             CurrentDownloadValue = Math.Round((totalBytesRead / Math.Pow(1024, 2)), 2);
                         }
