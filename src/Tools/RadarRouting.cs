@@ -134,8 +134,7 @@ namespace BrinoLia.UI.Tools
         /// </summary>
         public async Task<List<Server>> GetServerList()
         {
-            var response = await RadarHttpClient.GetInstance().Client.GetStringAsync(ServerListLink);
-            var serverList = JsonConvert.DeserializeObject<ServerList>(response);
+            var serverList = await GetRadarDns();
             ServerList.Clear();
             foreach (var item in serverList.result)
             {
@@ -304,7 +303,7 @@ namespace BrinoLia.UI.Tools
         }
         public async Task<UpdateResponse> GetUpdateResponse()
         {
-            var response = await RadarHttpClient.GetInstance().Client.GetStringAsync(UpdateLink.FormatString(WRoute));
+            var response = await RadarHttpClient.GetInstance().Client.GetStringAsync(GetUpdateLink());
             return JsonConvert.DeserializeObject<UpdateResponse>(response);
         }
 
